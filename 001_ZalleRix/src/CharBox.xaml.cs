@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using MelveRio;
+using MgCommon;
 
 namespace ZalleRix
 {
