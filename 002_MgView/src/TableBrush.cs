@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Media;
 using System.Windows;
+using MgCommon;
 
 namespace MgView
 {
