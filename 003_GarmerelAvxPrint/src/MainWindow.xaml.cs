@@ -1,5 +1,5 @@
 using Garmerel.AvxPrint.Properties;
-using Rm.AvxPrintService;
+using Garmerel.AvxPrintService;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -545,7 +545,7 @@ namespace Garmerel.AvxPrint
                     }
                 };
             };
-            m_prPrintLooker = Start("Rm.AvxPrintLooker.exe");
+            m_prPrintLooker = Start("Garmerel.AvxPrintLooker.exe");
             // 印刷監視プログラムの起動待ち
             m_prPrintLooker?.WaitForInputIdle();
         }
