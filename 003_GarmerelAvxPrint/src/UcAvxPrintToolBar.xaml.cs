@@ -221,9 +221,9 @@ namespace Garmerel.AvxPrint
     /// </summary>
     private void btnCharSize_Click(object sender, RoutedEventArgs e)
     {
-      // This setter takes a size, not a slider position; the result is cut to a whole number
-      // before being divided back by 0.24.
-      CharSize = (int)((double)Variable.Default.DefaultCharSize * m_cnDefaultCharSizeStd);
+      // This setter takes a size, not a slider position, so the stored position is multiplied
+      // by 0.24: the default 5 gives 1.2.
+      CharSize = Variable.Default.DefaultCharSize * m_cnDefaultCharSizeStd;
     }
 
     /// <summary>
