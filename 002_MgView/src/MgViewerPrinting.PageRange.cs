@@ -38,8 +38,6 @@ namespace MgView
         Size area = new Size(dialog.PrintableAreaWidth, dialog.PrintableAreaHeight);
         double dResolutionX = area.Width / paperWidth;
         double dResolutionY = area.Height / paperHeight;
-        double dOffsetX = (area.Width - dResolutionX * paperWidth) / 2;
-        double dOffsetY = (area.Height - dResolutionY * paperHeight) / 2;
 
         int nWritten = 0;
         int nEnd = Math.Min(np + nPagesPerDoc, nPageCount);
@@ -59,10 +57,8 @@ namespace MgView
           PagePanel panel = new PagePanel(p);
           panel.OnPageRender = (dc, n) =>
           {
-            dc.PushTransform(new TranslateTransform(dOffsetX, dOffsetY));
             dc.PushTransform(new ScaleTransform(dResolutionX, dResolutionY));
             pagedataFunc(dc, n, paperWidth, paperHeight);
-            dc.Pop();
             dc.Pop();
           };
           panel.Measure(area);
