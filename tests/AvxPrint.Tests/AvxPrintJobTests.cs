@@ -1,6 +1,8 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using Garmerel.AvxPrint;
 using Xunit;
@@ -96,6 +98,15 @@ namespace AvxPrint.Tests
             kavc.Text = "A\ta.png\r\nB\tb.png";
             Assert.Equal(new[] { "A", "B" }, kavc.Select(k => k.Key).ToArray());
             Assert.Equal("b.png", kavc[1].Value);
+        }
+
+        [Fact]
+        public void TheTrayIconLoadsFromTheProgramsResources()
+        {
+            // MainWindow's constructor reads Properties.Resources.AvxPrint for the tray.
+            var resources = typeof(AvxPrintData).Assembly.GetType("Garmerel.AvxPrint.Properties.Resources", true);
+            object icon = resources.GetProperty("AvxPrint", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Assert.IsType<Icon>(icon);
         }
     }
 }
