@@ -23,8 +23,6 @@ namespace MgView
       { PageMediaSizeName.NorthAmericaLegal, new Size(215.9, 355.6) },
     };
 
-    private const double DotsPerMm = 96.0 / 25.4;
-
     /// <summary>
     /// A name not held here gets A4's dimensions.
     /// </summary>
@@ -32,7 +30,7 @@ namespace MgView
     {
       Size mm;
       if (!m_sizes.TryGetValue(name, out mm)) mm = m_sizes[PageMediaSizeName.ISOA4];
-      return new PageMediaSize(name, mm.Width * DotsPerMm, mm.Height * DotsPerMm);
+      return new PageMediaSize(name, ScrollPrintViewPrinting.ToEm(mm.Width), ScrollPrintViewPrinting.ToEm(mm.Height));
     }
 
     /// <summary>
@@ -43,8 +41,8 @@ namespace MgView
       const double tolerance = 2.0;
       foreach (KeyValuePair<PageMediaSizeName, Size> item in m_sizes)
       {
-        double w = item.Value.Width * DotsPerMm;
-        double h = item.Value.Height * DotsPerMm;
+        double w = ScrollPrintViewPrinting.ToEm(item.Value.Width);
+        double h = ScrollPrintViewPrinting.ToEm(item.Value.Height);
         if ((System.Math.Abs(w - width) < tolerance && System.Math.Abs(h - height) < tolerance) ||
             (System.Math.Abs(h - width) < tolerance && System.Math.Abs(w - height) < tolerance))
         {

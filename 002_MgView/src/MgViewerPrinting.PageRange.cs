@@ -25,8 +25,8 @@ namespace MgView
 
         // 用紙サイズ(mm)、横向きは縦横を入れ替える
         PageMediaSize size = dialog.PrintTicket.PageMediaSize;
-        double paperWidth = size.Width.Value * 25.4 / 96.0;
-        double paperHeight = size.Height.Value * 25.4 / 96.0;
+        double paperWidth = ScrollPrintViewPrinting.ToMm(size.Width.Value);
+        double paperHeight = ScrollPrintViewPrinting.ToMm(size.Height.Value);
         if (dialog.PrintTicket.PageOrientation == System.Printing.PageOrientation.Landscape)
         {
           double swap = paperWidth;
