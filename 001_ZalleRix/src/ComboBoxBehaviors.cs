@@ -35,9 +35,9 @@ namespace ZalleRix
 			if (comboBox == null) return;
 
 			// The template part only exists once the ComboBox is loaded, so the lookup waits for
-			// Loaded. Each change adds another handler, and all of them run on every Loaded in the
-			// order they were added.
-			comboBox.Loaded += (s, e) =>
+			// Loaded, or runs at once on a loaded one. Each change adds another handler, and all of
+			// them run on every Loaded in the order they were added.
+			RoutedEventHandler apply = (s, e) =>
 			{
 				var textBox =
 				(TextBox)comboBox.FindChild(typeof(TextBox), "PART_EditableTextBox");
@@ -46,6 +46,8 @@ namespace ZalleRix
 				textBox.SetValue(InputMethod.IsInputMethodEnabledProperty,
 				args.NewValue);
 			};
+			comboBox.Loaded += apply;
+			if (comboBox.IsLoaded) apply(comboBox, null);
 		}
 	}
 

@@ -18,11 +18,10 @@ namespace ZalleRix
 		public static readonly DependencyProperty CommandParameterProperty = DependencyProperty.Register("CommandParameter", typeof(object), typeof(CommandSlider), new PropertyMetadata(null));
 
 		/// <summary>
-		/// Static, so it holds only the most recently hooked handler across all sliders. The strong
-		/// reference keeps the delegate alive, because RoutedCommand forwards CanExecuteChanged to
-		/// CommandManager.RequerySuggested, which holds handlers weakly.
+		/// One per slider. The strong reference keeps the delegate alive, because RoutedCommand
+		/// forwards CanExecuteChanged to CommandManager.RequerySuggested, which holds handlers weakly.
 		/// </summary>
-		private static EventHandler canExecuteChangedHandler;
+		private EventHandler canExecuteChangedHandler;
 
 		public CommandSlider()
 			: base()

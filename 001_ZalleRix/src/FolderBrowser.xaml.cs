@@ -235,6 +235,9 @@ namespace ZalleRix
 			  int cbSizeFileInfo,
 			  uint uFlags);
 
+		[DllImport("user32.dll")]
+		static extern bool DestroyIcon(IntPtr hIcon);
+
 		// SHGetFileInfo 定数
 		const uint SHGFI_ICON = 0x000000100;     // get icon
 		/// <summary>
@@ -332,8 +335,9 @@ namespace ZalleRix
 				return;
 			}
 
-			// For example, with "C:\Users\x" selected, the nodes "C:\" and "C:\Users" expand.
-			if (FSelectedPath.StartsWith(dirName, StringComparison.CurrentCultureIgnoreCase))
+			// For example, with "C:\Users\x" selected, the nodes "C:\" and "C:\Users" expand, but
+			// not "C:\User". The prefix ends with a separator, as drive roots already do.
+			if (FSelectedPath.StartsWith(dirName.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.CurrentCultureIgnoreCase))
 			{
 				FIsExpanded = true;
 			}
@@ -359,6 +363,8 @@ namespace ZalleRix
 			if (fileInfo.hIcon != IntPtr.Zero)
 			{
 				iconSource = Imaging.CreateBitmapSourceFromHIcon(fileInfo.hIcon, System.Windows.Int32Rect.Empty, null);
+				// The bitmap holds its own copy, so the shell's icon handle is released.
+				DestroyIcon(fileInfo.hIcon);
 			}
 			return iconSource;
 		}
@@ -459,7 +465,22 @@ namespace ZalleRix
 				// rebuilt around the new path.
 				if (!System.IO.Directory.Exists(txtSelectedFolder.Text))
 				{
-					System.IO.Directory.CreateDirectory(txtSelectedFolder.Text);
+					try
+					{
+						System.IO.Directory.CreateDirectory(txtSelectedFolder.Text);
+					}
+					catch (Exception ex)
+					{
+						// An empty or invalid path, or one without the right to write there.
+						new MessageBoxWindow("閉じる") {
+							Message =
+							string.Format("フォルダ \"{0}\" は作成できません。\r\n\r\n", txtSelectedFolder.Text) +
+							ex.Message,
+							Title = "フォルダ作成エラー",
+							IconImage = MessageBoxWindow.MessageBoxIcon.Warning
+						}.ShowDialog();
+						return;
+					}
 
 					SelectedPath = txtSelectedFolder.Text;
 					folderBrowser.UpdateList();
@@ -481,8 +502,8 @@ namespace ZalleRix
 
 				if (System.IO.Directory.Exists(path))
 				{
-					// ディレクトリを削除する
-					if (System.IO.Directory.GetFiles(path).Length == 0)
+					// ディレクトリを削除する: only an empty one, so subfolders count as content too
+					if (System.IO.Directory.GetFileSystemEntries(path).Length == 0)
 					{
 						var result = new MessageBoxWindow(
 							"はい",
@@ -511,7 +532,7 @@ namespace ZalleRix
 						new MessageBoxWindow("閉じる") {
 							Message =
 							string.Format("フォルダ \"{0}\" は削除できません。\r\n\r\n", path) +
-							"フォルダの中のファイルを削除してから実行してください。",
+							"フォルダの中のファイルやフォルダを削除してから実行してください。",
 							Title = "フォルダ削除エラー",
 							IconImage = MessageBoxWindow.MessageBoxIcon.Warning
 						}.ShowDialog();

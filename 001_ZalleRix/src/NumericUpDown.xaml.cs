@@ -96,8 +96,8 @@ namespace ZalleRix
             {
                 SetValue(ValueProperty, value);
                 // SetValue raises no change callback when the coerced value equals the current
-                // one, so the text is refreshed here as well.
-                this.txtInput.Text = value.ToString(this.TextFormat);
+                // one, so the text is refreshed here as well, from the clamped value.
+                this.txtInput.Text = ((int)GetValue(ValueProperty)).ToString(this.TextFormat);
             }
         }
 

@@ -148,9 +148,10 @@ namespace ZalleRix
                 m_nPageCount = value;
 
                 // Resetting every flag to true means a new page layout discards earlier print
-                // selections.
+                // selections; the flags are made again for the new page count.
                 if (m_bIsPrintout != null)
                 {
+                    m_bIsPrintout = new bool[m_nPageCount];
                     for (int i = 0; i < m_bIsPrintout.Length; i++)
                     {
                         m_bIsPrintout[i] = true;

@@ -37,7 +37,9 @@ namespace ZalleRix
                     {
                         cboPrinter.Items.Add(strPrinterName);
                     }
+                    printer.Dispose();
                 }
+                printQueuesOnLocalServer.Dispose();
 
                 // With no match the box is disabled and nothing is selected, so PrinterName
                 // returns an empty string.

@@ -74,11 +74,13 @@ namespace ZalleRix
                     // navigation (including the control's own Tab handling) decides the next
                     // field.
                     InputManager.Current.ProcessInput(k);
+                    e.Handled = true;
                 }
                 else if (Keyboard.Modifiers == ModifierKeys.Shift) {
                     // Shift+Enter moves backwards; other modifier combinations fall through and
                     // leave Enter unchanged.
                     c.MoveFocus(new TraversalRequest(FocusNavigationDirection.Previous));
+                    e.Handled = true;
                 }
 
             }
