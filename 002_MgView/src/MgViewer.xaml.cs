@@ -108,7 +108,7 @@ namespace MgView
                     else
                         result = null;
 
-                    if (bIsCtrlDown || result!=null)
+                    if (m_ss != null && (bIsCtrlDown || result != null))
                     {
                         m_lastMousePositionOnTarget = Mouse.GetPosition(grid);
 
@@ -371,11 +371,13 @@ namespace MgView
             var printServer = new LocalPrintServer();
             try
             {
-                // This is an exact, case-sensitive name match. The server is disposed even when
-                // the loop returns early.
-                foreach (bool bHit in printServer.GetPrintQueues().Select(x => x.Name == strPrintQueueName))
-                    if (bHit)
-                        return true;
+                // This is an exact, case-sensitive name match. The queues and the server are
+                // disposed even when the loop returns early.
+                using (var queues = printServer.GetPrintQueues())
+                    foreach (var pq in queues)
+                        using (pq)
+                            if (pq.Name == strPrintQueueName)
+                                return true;
             }
             finally
             {

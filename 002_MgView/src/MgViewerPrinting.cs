@@ -51,8 +51,8 @@ namespace MgView
         // The queue's current size, orientation and duplex are captured before the dialog so the
         // later comparison can tell whether the user changed anything.
         PageMediaSize pmsPrev = dialog.PrintQueue.UserPrintTicket.PageMediaSize;
-        System.Printing.PageOrientation poPrev = dialog.PrintQueue.UserPrintTicket.PageOrientation.Value;
-        Duplexing dpPrev = dialog.PrintQueue.UserPrintTicket.Duplexing.Value;
+        System.Printing.PageOrientation? poPrev = dialog.PrintQueue.UserPrintTicket.PageOrientation;
+        Duplexing? dpPrev = dialog.PrintQueue.UserPrintTicket.Duplexing;
 
         // The loaded ticket's paper size is copied into the queue default before the dialog is
         // shown.
@@ -304,7 +304,8 @@ namespace MgView
       // its width and height are saved in parentheses.
       foreach (PageMediaSize pms in pdc.PageMediaSizeCapability)
       {
-        if(pms.PageMediaSizeName.ToString() == p_pageMediaSizeName.ToString())
+        // A size without a name (a custom one) is saved by its width and height.
+        if(pd.PrintTicket.PageMediaSize.PageMediaSizeName.HasValue && pms.PageMediaSizeName.ToString() == p_pageMediaSizeName.ToString())
         {
           bChanged = true;
           break;

@@ -143,11 +143,14 @@ namespace MgView
     {
       set
       {
-        // Changing the count marks every existing page as printed again.
+        // Changing the count marks every page as printed again, with flags made for the new count.
         m_nPageCount = value;
         if (m_bIsPrintout != null)
+        {
+          m_bIsPrintout = new bool[m_nPageCount];
           for (int n = 0; n < m_bIsPrintout.Length; n++)
             m_bIsPrintout[n] = true;
+        }
       }
       get
       {

@@ -204,6 +204,7 @@ namespace MgView
         }
 
         public Table(string strName, double nLeft, double nTop, double nWidth, double nHeight)
+            : this()
         {
             Name = strName;
             Parent = null;
@@ -230,6 +231,7 @@ namespace MgView
         /// its name.
         /// </summary>
         public Table(string strName, Table tParent, int nColumn, int nRow, int nColSpan, int nRowSpan)
+            : this()
         {
             if (tParent.Columns != null && tParent.Rows != null
                 && tParent.Columns.Count > nColumn && tParent.Columns.Count >= nColumn + nColSpan

@@ -128,9 +128,9 @@ namespace MgView
                 {
                     if(CurrentTable.Geometry == null)
                         CurrentTable.Geometry = new List<TableGeometry>();
-                    // This reads Columns.Count and Rows.Count, so the current table must already
-                    // have both lists.
-                    CurrentTable.AddGeometry(CurrentBorder, 0, 0, CurrentTable.Columns.Count, CurrentTable.Rows.Count, (args[0] as PathGeometry).ToString());
+                    // Without column and row lists the geometry gets the -1 marker and is drawn in
+                    // page coordinates.
+                    CurrentTable.AddGeometry(CurrentBorder, 0, 0, CurrentTable.Columns?.Count ?? 0, CurrentTable.Rows?.Count ?? 0, (args[0] as PathGeometry).ToString());
                 }
                 bReuslt = true;
             }
@@ -596,9 +596,9 @@ namespace MgView
                         // The arguments are draw_path([col,row[,w,h]], path...). A position is
                         // taken only when at least one path follows it. Without a position, column
                         // and row stay -1.
-                        if (1 < args.Count)
+                        // Without a current table nothing is added and false is returned.
+                        if (1 < args.Count && CurrentTable != null)
                         {
-                            // This assumes a current table has been set.
                             if (CurrentTable.Geometry == null)
                                 CurrentTable.Geometry = new List<TableGeometry>();
                             int nArg = 1;

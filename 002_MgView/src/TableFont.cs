@@ -9,8 +9,9 @@ using System.Windows;
 namespace MgView
 {
     /// <summary>
-    /// Holds one named font definition. Rendered characters are cached per family, size, brush and
-    /// weight, and that cache is shared across every TableFont instance.
+    /// Holds one named font definition. Rendered characters are cached per family (or FontFamily and
+    /// typeface index), size, brush and weight, and that cache is shared across every TableFont
+    /// instance.
     /// </summary>
     public class TableFont
     {
@@ -96,8 +97,10 @@ namespace MgView
                     if(bView)
                     {
 
-                        // This indexer throws for a character that the typeface does not map.
-                        ushort glypIndex = m_glyphTypeface.CharacterToGlyphMap[tc.Char];
+                        // A character that the typeface does not map gets glyph 0, its missing-glyph
+                        // shape.
+                        ushort glypIndex;
+                        m_glyphTypeface.CharacterToGlyphMap.TryGetValue(tc.Char, out glypIndex);
                         if(midheight==0)
                         {
                             // The advance height of the first glyph drawn, times Size, is used as
@@ -110,6 +113,11 @@ namespace MgView
                             (rect.Left+dw * tc.Column)/sx,
                             -((rect.Top+dh * tc.Row)/sy)));
                     }
+                }
+                // No character at this scale: there is nothing to draw.
+                if (indexlist.Count == 0)
+                {
+                    return null;
                 }
                 GlyphRun gr = new GlyphRun(m_glyphTypeface, 0, false, Size, indexlist, new Point(0,midheight), 
                     widthlist, offsetlist, null, null, null, null, null);
@@ -137,7 +145,7 @@ namespace MgView
             // weight afterwards keeps the old key and the old cached characters.
             if (m_strKey.Length == 0)
             {
-                m_strKey = FamilyName + ":" + Size.ToString() + ":" + ForeBrush + ":" + Weight.ToString();
+                m_strKey = FamilyName + ":" + Ffamily + ":" + Index.ToString() + ":" + Size.ToString() + ":" + ForeBrush + ":" + Weight.ToString();
                 System.Console.WriteLine("AddItem Key[{0}]", m_strKey);
             }
             if (m_sx == null)

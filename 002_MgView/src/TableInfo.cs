@@ -615,7 +615,9 @@ namespace MgView
                                 y = rect.Top + Margin.TopMargin + h2 / 2 - h / 2;
                                 break;
                             case 'B':
-                                y = rect.Top + Margin.TopMargin + h2 / 2 + h / 2;
+                                // y is the top edge here too, so after scaling the text fills the
+                                // box from top to bottom.
+                                y = rect.Top + Margin.TopMargin + h2 / 2 - h / 2;
                                 break;
                         }
                     }
