@@ -217,7 +217,13 @@ namespace Garmerel.AvxPrint
                                                 if (p.IsChecked)
                                                 {
                                                     lbData.SelectedItem = p;
-                                                    DoFileChanged(p);
+                                                    if (!DoFileChanged(p))
+                                                    {
+                                                        // A file that did not load stops the batch
+                                                        // rather than printing the pages shown before.
+                                                        MessageBox.Show($"「{p.ShortName}」を印刷できませんでした。", "印刷エラー", MessageBoxButton.OK, MessageBoxImage.Warning);
+                                                        break;
+                                                    }
                                                     // Only the first job runs with IsForcePrintout off;
                                                     // every job after it runs with it on.
                                                     ucAvxPrint1.IsForcePrintout = !b1;
@@ -805,9 +811,11 @@ namespace Garmerel.AvxPrint
         /// <summary>
         /// 更新指示で内容を変更、印刷開始を実行
         /// </summary>
-        private void DoFileChanged(AvxPrintData? apd = null, bool bAppendMode = false)
+        /// <returns>The view holds this file's pages: true</returns>
+        private bool DoFileChanged(AvxPrintData? apd = null, bool bAppendMode = false)
         {
             bool bForce = false;
+            bool bLoaded = false;
             try
             {
                 // With no argument, the selected item is used, and the tray balloons are
@@ -844,7 +852,7 @@ namespace Garmerel.AvxPrint
                                 // the info and the warning balloon.
                                 n = f.Read(databuffer, 0, databuffer.Length);
                             }
-                            txbMessage.Text = string.Format(Path.GetFileName(strPathName));
+                            txbMessage.Text = Path.GetFileName(strPathName);
                             if (!bForce)
                             {
                                 if (fi.Length == n)
@@ -873,6 +881,7 @@ namespace Garmerel.AvxPrint
 
                                 ucAvxPrint1.AppendMode = bAppendMode;
                                 ucAvxPrint1.Pages = new PL201Pages(m_p2.dt);
+                                bLoaded = true;
 
                                 if (!bForce)
                                 {
@@ -929,6 +938,7 @@ namespace Garmerel.AvxPrint
             {
                 System.Console.WriteLine("***** " + e.ToString());
             }
+            return bLoaded;
         }
         #endregion
 

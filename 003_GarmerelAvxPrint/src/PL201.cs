@@ -144,9 +144,9 @@ namespace Garmerel.AvxPrint
                     flag = false;
                     break;
                  }
-                 // count1 ends at the index of the last header byte, not one past it. The final LF
-                 // of the NPDL header is therefore left for Parse to decode as an LF command.
-                 count1 = index;
+                 // count1 ends one past the last header byte, so parsing starts after the
+                 // header's final LF.
+                 count1 = index + 1;
               }
            }
            if (flag)
@@ -581,9 +581,10 @@ namespace Garmerel.AvxPrint
                             pl.Code = EPL201.FS_t;
                             pl.s = GetToDot();
                             int t;
-                            // FS t stores the negated number. Example: "12." gives d = -12. A
-                            // value that does not parse as an integer gives 0.
-                            pl.d = int.TryParse(pl.s, out t) ? -t : 0;
+                            // FS t stores the negated number, read without its closing dot.
+                            // Example: "12." gives d = -12. A value that does not parse as an
+                            // integer gives 0.
+                            pl.d = int.TryParse(pl.s.TrimEnd('.'), out t) ? -t : 0;
                             break;
                         case 0x62://FS_b
                             MoveNext();

@@ -124,7 +124,8 @@ namespace Garmerel.AvxPrint
         Variable.Default.PaperMargin = m_avxPrintToolBar.PaperMargin;
         Variable.Default.IsPaperSizeA4 = m_avxPrintToolBar.IsPaperSizeA4;
         Variable.Default.FontFamilyName = m_avxPrintToolBar.FontFamilyName;
-        Variable.Default[GetPropertyName("ScrollViewerScale")] = ucMgViewer1.Scale;
+        // An unset scale (null) keeps the saved one, which is read back as a double.
+        if (ucMgViewer1.Scale.HasValue) Variable.Default[GetPropertyName("ScrollViewerScale")] = ucMgViewer1.Scale.Value;
         Variable.Default.TemplateImageKey = m_avxPrintToolBar.TemplateImageKey;
       }
       else

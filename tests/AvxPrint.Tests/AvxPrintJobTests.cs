@@ -16,21 +16,21 @@ namespace AvxPrint.Tests
         {
             PL201 p2 = Jobs.Parse(Jobs.Sample());
 
-            // The NPDL header leaves its last LF to the parser.
+            // The NPDL header is skipped whole, its last LF included.
             Assert.Equal(new[] {
-                EPL201.LF, EPL201.FS_d160, EPL201.PrintA, EPL201.PrintA, EPL201.CR, EPL201.LF,
+                EPL201.FS_d160, EPL201.PrintA, EPL201.PrintA, EPL201.CR, EPL201.LF,
                 EPL201.ESC_K, EPL201.PrintK, EPL201.ESC_H, EPL201.FF, EPL201.PrintA, EPL201.End },
                 p2.dt.Select(n => n.Code).ToArray());
-            Assert.Equal('亜', p2.dt[7].c);
+            Assert.Equal('亜', p2.dt[6].c);
 
             var pages = new PL201Pages(p2.dt);
             pages.CalcPages();
             Assert.True(pages.Is201EMode);
             Assert.Equal(new[] { 0, 1 }, pages.Keys.ToArray());
-            Assert.Equal(new[] { "A 0 20", "B 16 20", "亜 0 40" }, pages[0].Select(t => $"{t.Char} {t.Column} {t.Row}").ToArray());
+            Assert.Equal(new[] { "A 0 0", "B 16 0", "亜 0 20" }, pages[0].Select(t => $"{t.Char} {t.Column} {t.Row}").ToArray());
             Assert.Equal(new[] { "C 0 0" }, pages[1].Select(t => $"{t.Char} {t.Column} {t.Row}").ToArray());
             Assert.Equal(16, pages[1].ColCount);
-            Assert.Equal(40, pages[1].RowCount);
+            Assert.Equal(20, pages[1].RowCount);
             Assert.Equal("AB", pages.Description);
             Assert.True(pages.IsPrintable);
         }
@@ -48,9 +48,9 @@ namespace AvxPrint.Tests
                 Assert.Equal(1 + p2.dt.Count, lines.Length);
                 Assert.Equal(";title", lines[0]);
                 // Bytes are padded to the longest command (FS d160. = 6 bytes).
-                Assert.Equal("0000002C  0A                 LF 20                                   ; 改行", lines[1]);
-                Assert.Equal("00000039  30 21              PrintK '亜'                             ; 漢字印字", lines[8]);
-                Assert.StartsWith("0000003F" + new string(' ', 21) + "End ", lines[12]);
+                Assert.Equal("00000036  0A                 LF 20                                   ; 改行", lines[5]);
+                Assert.Equal("00000039  30 21              PrintK '亜'                             ; 漢字印字", lines[7]);
+                Assert.StartsWith("0000003F" + new string(' ', 21) + "End ", lines[11]);
             }
             finally
             {

@@ -15,11 +15,11 @@ namespace AvxPrint.Tests
             Assert.Equal(Jobs.Trailer.Length, user.m_lastCut);
             Assert.Equal(new[] { EPL201.PrintA, EPL201.End }, user.dt.Select(n => n.Code).ToArray());
 
-            // NPDL form without a trailer: its last LF is parsed and nothing is cut.
+            // NPDL form without a trailer: parsing starts right after its last LF and nothing is cut.
             var npdl = Jobs.Parse(Jobs.Bytes(Jobs.NpdlHeader, "ABCD"));
             Assert.Equal(0, npdl.m_lastCut);
-            Assert.Equal(Jobs.NpdlHeader.Length - 1, npdl.dt[0].index);
-            Assert.Equal(new[] { EPL201.LF, EPL201.PrintA, EPL201.PrintA, EPL201.PrintA, EPL201.PrintA, EPL201.End },
+            Assert.Equal(Jobs.NpdlHeader.Length, npdl.dt[0].index);
+            Assert.Equal(new[] { EPL201.PrintA, EPL201.PrintA, EPL201.PrintA, EPL201.PrintA, EPL201.End },
                 npdl.dt.Select(n => n.Code).ToArray());
 
             // No header: the trailer stays in the parse region.
@@ -61,6 +61,10 @@ namespace AvxPrint.Tests
                 0x1C, "m1/1,2/1.", 0x0D, "DE", 0x1F, 0x52, "F");
             Assert.Equal(new[] { "A 0 0 1x2", "B 16 40 1x2", "C 32 120 1x2", "D 0 120 2x1", "E 32 120 2x1", "F 64 120 2x1" },
                 pages[0].Select(t => $"{t.Char} {t.Column} {t.Row} {t.ScaleX}x{t.ScaleY}").ToArray());
+
+            // FS t 12. raises what follows by 12 rows.
+            pages = Jobs.Layout(0x0A, "A", 0x1C, "t12.", "B");
+            Assert.Equal(new[] { "A 0 20", "B 16 8" }, pages[0].Select(t => $"{t.Char} {t.Column} {t.Row}").ToArray());
         }
     }
 }
