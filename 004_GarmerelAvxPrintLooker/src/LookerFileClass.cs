@@ -84,8 +84,16 @@ namespace Garmerel.AvxPrintLooker
             if (m_watcher != null)
             {
                 // Events start only here; the constructor sets up the watcher but raises nothing.
-                m_watcher.EnableRaisingEvents = true;
-                bRet = true;
+                try
+                {
+                    m_watcher.EnableRaisingEvents = true;
+                    bRet = true;
+                }
+                catch (Exception ex)
+                {
+                    // The folder cannot be watched, e.g. it was removed or access is denied.
+                    Garmerel.AvxPrintService.Log.LogWrite(ex.ToString());
+                }
             }
             
 			return bRet;

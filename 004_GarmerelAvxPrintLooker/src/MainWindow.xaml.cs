@@ -284,7 +284,8 @@ namespace Garmerel.AvxPrintLooker
 					try
 					{
 						// アップロードを要求する
-						SendCommand(Parameters.ECommand.DownLoad);
+						// Sent directly: SendCommand only logs a failure, which would skip the catch.
+						m_pipeProxy.SendData(new Parameters { Command = Parameters.ECommand.DownLoad });
 					}
 					catch (Exception ex)
 					{
@@ -477,7 +478,16 @@ namespace Garmerel.AvxPrintLooker
             if (m_watcher == null)
             {
                 // ファイルの監視スレッドを開始する
-                m_watcher = new LookerFileClass(this, txtFilePathName.Text);
+                try
+                {
+                    m_watcher = new LookerFileClass(this, txtFilePathName.Text);
+                }
+                catch (Exception ex)
+                {
+                    // A port file whose folder does not exist cannot be watched.
+                    Log.LogWrite(ex.ToString());
+                    return;
+                }
 
                 // Five tries with a 20 ms wait between the later ones, so a file still being
                 // written gets about 80 ms.
@@ -507,6 +517,11 @@ namespace Garmerel.AvxPrintLooker
                     btnStart.IsEnabled = false;
                     btnStop.IsEnabled = true;
                     txbMessage.Text = "プリンタ出力を監視中です。";
+                }
+                else
+                {
+                    // A watcher that did not start is dropped, so the next start builds a new one.
+                    m_watcher = null;
                 }
             }
         }
