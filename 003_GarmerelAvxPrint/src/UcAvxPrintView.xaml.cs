@@ -88,12 +88,6 @@ namespace Garmerel.AvxPrint
 
       this.Dispatcher.ShutdownStarted += new EventHandler((o, e) =>
       {
-        // Scale is saved per control type because the property name gets the type name added.
-        var d = ucMgViewer1.Scale;
-        if (d != null)
-        {
-          Variable.Default[GetPropertyName("ScrollViewerScale")] = d.Value;
-        }
         UpdateVariables(true);
       });
 
@@ -124,7 +118,8 @@ namespace Garmerel.AvxPrint
         Variable.Default.PaperMargin = m_avxPrintToolBar.PaperMargin;
         Variable.Default.IsPaperSizeA4 = m_avxPrintToolBar.IsPaperSizeA4;
         Variable.Default.FontFamilyName = m_avxPrintToolBar.FontFamilyName;
-        // An unset scale (null) keeps the saved one, which is read back as a double.
+        // Scale is saved per control type because the property name gets the type name added. An
+        // unset scale (null) keeps the saved one, which is read back as a double.
         if (ucMgViewer1.Scale.HasValue) Variable.Default[GetPropertyName("ScrollViewerScale")] = ucMgViewer1.Scale.Value;
         Variable.Default.TemplateImageKey = m_avxPrintToolBar.TemplateImageKey;
       }
