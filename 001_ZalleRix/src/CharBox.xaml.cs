@@ -43,7 +43,7 @@ namespace ZalleRix
 		{
 			// The count is the number of digit buttons, not the stored property value; the coerced
 			// value only takes effect through the setter.
-			get { return (int)this.grdCharBox.Children.Count; }
+			get { return this.grdCharBox.Children.Count; }
 			set
 			{
 				// Rebuilds every button from scratch, so any entered text is lost whenever the

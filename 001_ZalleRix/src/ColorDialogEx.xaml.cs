@@ -122,7 +122,7 @@ namespace ZalleRix
 			rectPreview.Background = new SolidColorBrush(c2);
 			txtPreviewColor.Foreground = new SolidColorBrush(GetInvertColor(c1));
 			txtPreviewColor.Text = GetKnownColorName(c1);
-			ShowDataToTextBox(true, (Color)c2);	//	プレビュー時
+			ShowDataToTextBox(true, c2);	//	プレビュー時
 		}
 
 		/// <summary>
@@ -139,7 +139,7 @@ namespace ZalleRix
 			rectSelect.Background = FBrush;
 			txtSelectColor.Foreground = new SolidColorBrush(GetInvertColor(color));
 			txtSelectColor.Text = GetKnownColorName(color);
-			ShowDataToTextBox(false, (Color)FColor);		//	選択色に反映時
+			ShowDataToTextBox(false, FColor);		//	選択色に反映時
 		}
 
 		/// <summary>
@@ -161,7 +161,7 @@ namespace ZalleRix
 				rectSelect.Background = FBrush;
 				txtSelectColor.Foreground = new SolidColorBrush(GetInvertColor(copyColor));
 				txtSelectColor.Text = GetKnownColorName(copyColor);
-				ShowDataToTextBox(false, (Color)FColor);	// 変更時
+				ShowDataToTextBox(false, FColor);	// 変更時
 			}
 		}
 

@@ -58,12 +58,10 @@ namespace ZalleRix
 			{
 				// Delegates compare by target and method, so a fresh delegate to the same method
 				// on this instance removes the earlier subscription.
-				EventHandler handler = new System.EventHandler(CanExecuteChanged);
-				oldCommand.CanExecuteChanged -= handler;
+				oldCommand.CanExecuteChanged -= new EventHandler(CanExecuteChanged);
 			}
 
-			EventHandler handler2 = new System.EventHandler(CanExecuteChanged);
-			canExecuteChangedHandler = handler2;
+			canExecuteChangedHandler = new EventHandler(CanExecuteChanged);
 			// Hooking does not evaluate CanExecute; IsEnabled changes only when the command raises
 			// CanExecuteChanged.
 			if (newCommand != null)

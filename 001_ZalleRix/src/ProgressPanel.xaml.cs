@@ -32,10 +32,8 @@ namespace ZalleRix
         public void Start(string strFormat, double nMaximum)
         {
             pbbar.Minimum = 0;
-            #pragma warning disable
             // The maximum is kept so Update can turn a value into a percentage.
             pbbar.Maximum = m_nMaximum = nMaximum;
-            #pragma warning restore
             pbbar.Value = 0;
             pbtxt.Text = strFormat;
             pbg.Visibility = Visibility.Visible;
