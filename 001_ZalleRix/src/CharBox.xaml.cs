@@ -171,20 +171,20 @@ namespace ZalleRix
 		/// <summary>1文字削除</summary>
 		private void Delete(int nIndex)
 		{
-			string overs = Text;
+			string sText = Text;
 			// Drops the character at nIndex and pads the tail, e.g. "ABCD" delete 1 gives "ACD ".
-			overs = overs.Substring(0, nIndex) + overs.Substring(nIndex + 1) + "".PadRight(CharCount, ' ');
-			Text = overs.Substring(0, CharCount);
+			sText = sText.Substring(0, nIndex) + sText.Substring(nIndex + 1) + "".PadRight(CharCount, ' ');
+			Text = sText.Substring(0, CharCount);
 		}
 
 		/// <summary>1文字挿入</summary>
 		private void Insert(int nIndex, string c = " ")
 		{
-			string overs = Text;
+			string sText = Text;
 			// Pushes the characters right and loses the last one, e.g. "ABCD" insert at 1 gives "A
 			// BC".
-			overs = overs.Substring(0, nIndex) + c + overs.Substring(nIndex) + "".PadRight(CharCount, ' ');
-			Text = overs.Substring(0, CharCount);
+			sText = sText.Substring(0, nIndex) + c + sText.Substring(nIndex) + "".PadRight(CharCount, ' ');
+			Text = sText.Substring(0, CharCount);
 		}
 
 		/// <summary>

@@ -16,7 +16,7 @@ namespace ZalleRix
         int m_nValue = -1;   //現在のページ番号
         private int[] m_nPagesIndex;   //各シートの先頭インデックス
         private int m_nPageCount;     //ページ数
-        private int[] m_tc;             //ページ毎のフィールドの数
+        private int[] m_nPages;         //ページ毎のフィールドの数
         private bool[] m_bIsPrintout;   //印刷のあり＝true,印刷無し＝fals
 
         public Action<Object> OnUpdateView;
@@ -46,16 +46,16 @@ namespace ZalleRix
 
         public int[] Pages
         {
-            get { return m_tc; }
+            get { return m_nPages; }
             set
             {
                 // Example: sheets {3,2,4} give start indexes {0,3,5} and 9 pages in total.
                 int i = 0;
-                m_tc = value;
-                m_nPagesIndex = new int[m_tc.Length];
-                for (int k = 0; k < m_tc.Length; k++) {
+                m_nPages = value;
+                m_nPagesIndex = new int[m_nPages.Length];
+                for (int k = 0; k < m_nPages.Length; k++) {
                     m_nPagesIndex[k] = i;
-                    i += m_tc[k];
+                    i += m_nPages[k];
                 }
                 PageCount = i;
                 // Setting Value right after the page count refreshes the text and the checkbox for
@@ -202,7 +202,7 @@ namespace ZalleRix
             if (b != null)
             {
                 // The navigation buttons do nothing until Pages has been assigned.
-                if (m_tc == null) return;
+                if (m_nPages == null) return;
 
                 if (btnFirst.Equals(b))
                 {

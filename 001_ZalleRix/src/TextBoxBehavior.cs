@@ -90,7 +90,7 @@ namespace ZalleRix
         /// Remembers the control that already got select-all, so a later click inside it places the
         /// caret instead of reselecting everything.
         /// </summary>
-        private static object beforSelectTextBox = null;
+        private static object beforeSelectTextBox = null;
 
         private static TextBox getTextBox(object obj)
         {
@@ -119,7 +119,7 @@ namespace ZalleRix
             if (t != null)
             {
                 t.SelectAll();
-                beforSelectTextBox = e.Source;
+                beforeSelectTextBox = e.Source;
             }
 
             // The highlight goes on the event source, so for a ComboBox the whole control is
@@ -141,7 +141,7 @@ namespace ZalleRix
             TextBox t = getTextBox(e.Source);
             if (t != null)
             {
-                beforSelectTextBox = null;
+                beforeSelectTextBox = null;
             }
 
             Control c = e.Source as Control;
@@ -163,11 +163,11 @@ namespace ZalleRix
             {
                 // Only the first click into a not-yet-selected field is swallowed; marking it
                 // handled stops the mouse from collapsing the selection just made.
-                if (!e.Source.Equals(beforSelectTextBox))
+                if (!e.Source.Equals(beforeSelectTextBox))
                 {
                     t.SelectAll();
                     t.Focus();
-                    beforSelectTextBox = e.Source;
+                    beforeSelectTextBox = e.Source;
                     e.Handled = true;
                 }
             }
