@@ -259,7 +259,7 @@ namespace MgView
         public double? Scale
         {
             get {
-                return m_ss!=null?m_ss.Scale:(double?)null;
+                return m_ss!=null?m_ss.Scale:null;
             }
             set {
                 if (m_ss!=null) m_ss.Scale = (double)value;
@@ -336,8 +336,8 @@ namespace MgView
 
                 // PageMediaSize is in 1/96-inch units, and this converts it to millimetres. For
                 // example, 793.7 becomes 210. The scale below lets the action draw in millimetres.
-                var paperWidth = size.Width.Value * 25.4 / 96.0;
-                var paperHeight = size.Height.Value * 25.4 / 96.0;
+                var paperWidth = ScrollPrintViewPrinting.ToMm(size.Width.Value);
+                var paperHeight = ScrollPrintViewPrinting.ToMm(size.Height.Value);
 
                 // In landscape the sides are swapped so the width is the long edge.
                 if (dialog.PrintTicket.PageOrientation == System.Printing.PageOrientation.Landscape)

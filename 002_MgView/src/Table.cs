@@ -252,7 +252,7 @@ namespace MgView
 
         public Table SearchChild(string strName)
         {
-            return ContainsKey(strName) ? this[strName] : null as Table;
+            return ContainsKey(strName) ? this[strName] : null;
         }
 
         /// <summary>

@@ -79,10 +79,10 @@ namespace MgView
                     switch(tc.Char)
                     {
                         // These control characters are markers and produce no glyph.
-                        case '\u0001':
-                        case '\u0002':
-                        case '\u0003':
-                        case '\u0004':
+                        case TableChar.HorizLineOn:
+                        case TableChar.VerticalLine:
+                        case TableChar.HorizLineOff:
+                        case TableChar.DotRepeate16:
                             continue;
                     }
                     bool bView;

@@ -141,7 +141,7 @@ namespace MgView
             {
                 return null;
             }
-            if (gtf.CharacterToGlyphMap.TryGetValue((int)ch, out post) == false)
+            if (gtf.CharacterToGlyphMap.TryGetValue(ch, out post) == false)
             {
                 return null;
             }
