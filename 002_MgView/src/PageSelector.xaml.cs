@@ -12,7 +12,7 @@ namespace MgView
     public SelectedPageChangeEvent OnSelectedPageChangeEvent;
 
     private int[] m_nPagesIndex = null;
-    private int[] m_tc = null;
+    private int[] m_nPages = null;
     private int m_nPageCount = 0;
     private int m_nValue = -1;
 
@@ -44,13 +44,13 @@ namespace MgView
       {
         // Each entry is the page count of one part; m_nPagesIndex holds the first page of each, so
         // {3, 2, 4} gives starts {0, 3, 5} and 9 pages.
-        m_tc = value;
+        m_nPages = value;
         int nPageCount = 0;
-        m_nPagesIndex = new int[m_tc.Length];
-        for (int i = 0; i < m_tc.Length; i++)
+        m_nPagesIndex = new int[m_nPages.Length];
+        for (int i = 0; i < m_nPages.Length; i++)
         {
           m_nPagesIndex[i] = nPageCount;
-          nPageCount += m_tc[i];
+          nPageCount += m_nPages[i];
         }
         PageCount = nPageCount;
 
@@ -60,7 +60,7 @@ namespace MgView
       }
       get
       {
-        return m_tc;
+        return m_nPages;
       }
     }
     /// <summary>
@@ -189,7 +189,7 @@ namespace MgView
     {
       System.Windows.Controls.Primitives.RepeatButton rb = e.Source as System.Windows.Controls.Primitives.RepeatButton;
       // Buttons do nothing until Pages has been set.
-      if (rb != null && m_tc != null)
+      if (rb != null && m_nPages != null)
       {
         if (btnFirst.Equals(rb))
         {

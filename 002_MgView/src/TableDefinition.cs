@@ -114,13 +114,13 @@ namespace MgView
         /// false.
         /// </summary>
         bool DrawTable(IList args) {
-            bool bReuslt = false;
+            bool bResult = false;
             if (args.Count == 1 && args[0] == null) {
-                bReuslt = false;
+                bResult = false;
             }
             else if(args.Count == 1 && args[0] is DrawingContext){
                 m_tblRoot.Draw(args[0] as DrawingContext);
-                bReuslt = true;
+                bResult = true;
             }
             else if (args.Count == 1 && args[0] is PathGeometry)
             {
@@ -132,7 +132,7 @@ namespace MgView
                     // page coordinates.
                     CurrentTable.AddGeometry(CurrentBorder, 0, 0, CurrentTable.Columns?.Count ?? 0, CurrentTable.Rows?.Count ?? 0, (args[0] as PathGeometry).ToString());
                 }
-                bReuslt = true;
+                bResult = true;
             }
             else if (0 < args.Count) {
                 string cmd = args[0].ToString();
@@ -175,7 +175,7 @@ namespace MgView
                                         CurrentTable.DefineRows(RList);
 
                                     }
-                                    bReuslt = true;
+                                    bResult = true;
                                     // The new table becomes current before it is attached, so
                                     // later commands go to it straight away.
                                     tblParent.Add(strName, CurrentTable);
@@ -203,7 +203,7 @@ namespace MgView
                                     strName = LastChildTableName(strName);
                                     CurrentTable = new Table(strName, tblRoot, nLeft, nTop, nWidth, nHeight);
                                     tblRoot.Add(strName, CurrentTable);
-                                    bReuslt = true;
+                                    bResult = true;
                                 }
                                 else
                                 {
@@ -215,7 +215,7 @@ namespace MgView
                                     double dHeight = CMisc.NumValue(args[5]);
                                     CurrentTable = new Table(strName, dLeft, dTop, dWidth, dHeight);
                                     m_tblRoot.Add(strName, CurrentTable);
-                                    bReuslt = true;
+                                    bResult = true;
                                 }
                             }
                         }
@@ -233,7 +233,7 @@ namespace MgView
                                 strName = LastChildTableName(strName);
                                 CurrentTable = new Table(strName, tblParent, nLeft, nTop, nWidth, nHeight);
                                 tblParent.Add(strName, CurrentTable);
-                                bReuslt = true;
+                                bResult = true;
                             }
                         }
                         break;
@@ -244,7 +244,7 @@ namespace MgView
 							// An unknown name sets the current table to null and still returns
 							// true, so later commands that need a table fail or are skipped.
 							CurrentTable = SearchTable(CMisc.StrValue(args[1]));
-							bReuslt = true;
+							bResult = true;
 						}
 						break;
 
@@ -254,7 +254,7 @@ namespace MgView
 						if(args.Count==2 && CMisc.IsString(args[1]) && TableText.IsAlign(CMisc.StrValue(args[1])))
 						{
 							CurrentAlign = CMisc.StrValue(args[1]);
-							bReuslt = true;
+							bResult = true;
 						}
 						break;
 
@@ -280,7 +280,7 @@ namespace MgView
 								nColumn++;
 								i++;
 							}
-							bReuslt = true;
+							bResult = true;
 						}
 						break;
 
@@ -302,7 +302,7 @@ namespace MgView
 								nRow++;
 								i++;
 							}
-							bReuslt = true;
+							bResult = true;
 						}
 						break;
 
@@ -322,7 +322,7 @@ namespace MgView
                             double nSize = CMisc.NumValue(args[3]);
                             string strBrush = CMisc.StrValue(args[4]);
                             
-                            bReuslt = true;
+                            bResult = true;
 							if(!m_tfc.ContainsKey(strName))
 								m_tfc.Add(strName,new TableFont());
 							CurrentFont = m_tfc[strName];
@@ -341,7 +341,7 @@ namespace MgView
                             double nSize = CMisc.NumValue(args[4]);
                             string strBrush = CMisc.StrValue(args[5]);
 
-                            bReuslt = true;
+                            bResult = true;
                             if (!m_tfc.ContainsKey(strName))
                                 m_tfc.Add(strName, new TableFont());
                             CurrentFont = m_tfc[strName];
@@ -362,7 +362,7 @@ namespace MgView
                             double nSize = CMisc.NumValue(args[4]);
                             string strBrush = CMisc.StrValue(args[5]);
 
-                            bReuslt = true;
+                            bResult = true;
                             if (!m_tfc.ContainsKey(strName))
                                 m_tfc.Add(strName, new TableFont());
                             CurrentFont = m_tfc[strName];
@@ -382,7 +382,7 @@ namespace MgView
                             double nSize = CMisc.NumValue(args[5]);
                             string strBrush = CMisc.StrValue(args[6]);
 
-                            bReuslt = true;
+                            bResult = true;
                             if (!m_tfc.ContainsKey(strName))
                                 m_tfc.Add(strName, new TableFont());
                             CurrentFont = m_tfc[strName];
@@ -395,7 +395,7 @@ namespace MgView
                             m_tfc.ContainsKey(CMisc.StrValue(args[1])))
                         {
                             CurrentFont = m_tfc[CMisc.StrValue(args[1])];
-                            bReuslt = true;
+                            bResult = true;
                         }
                         break;
 
@@ -415,7 +415,7 @@ namespace MgView
                             string strForeground = CMisc.StrValue(args[5]);
                             double nLineWeight = CMisc.NumValue(args[6]);
                             
-                            bReuslt = true;
+                            bResult = true;
                             if (!m_tbc.ContainsKey(strName))
                                 m_tbc.Add(strName, new TableBorder());
                             CurrentBorder = m_tbc[strName];
@@ -435,7 +435,7 @@ namespace MgView
                             string strForeground = CMisc.StrValue(args[4]);
                             double nLineWeight = CMisc.NumValue(args[5]);
 
-                            bReuslt = true;
+                            bResult = true;
                             if (!m_tbc.ContainsKey(strName))
                                 m_tbc.Add(strName, new TableBorder());
                             CurrentBorder = m_tbc[strName];
@@ -457,7 +457,7 @@ namespace MgView
                             string strForeground =CMisc.StrValue(args[3]);
                             double nLineWeight = CMisc.NumValue(args[4]);
 
-                            bReuslt = true;
+                            bResult = true;
                             if (!m_tbc.ContainsKey(strName))
                                 m_tbc.Add(strName, new TableBorder());
                             CurrentBorder = m_tbc[strName];
@@ -471,7 +471,7 @@ namespace MgView
                             m_tbc.ContainsKey(CMisc.StrValue(args[1])))
                         {
                             CurrentBorder = m_tbc[CMisc.StrValue(args[1])];
-                            bReuslt = true;
+                            bResult = true;
                         }
                         break;
 
@@ -487,7 +487,7 @@ namespace MgView
                             double nTopMargin = CMisc.NumValue(args[3]);
                             double nRightMargin = CMisc.NumValue(args[4]);
                             double nBottomMargin = CMisc.NumValue(args[5]);
-                            bReuslt = true;
+                            bResult = true;
                             if (!m_tmc.ContainsKey(strName))
                                 m_tmc.Add(strName, new TableMargin());
                             CurrentMargin = m_tmc[strName];
@@ -501,7 +501,7 @@ namespace MgView
                             m_tmc.ContainsKey(CMisc.StrValue(args[1])))
                         {
                             CurrentMargin = m_tmc[CMisc.StrValue(args[1])];
-                            bReuslt = true;
+                            bResult = true;
                         }
                         break;
 
@@ -530,7 +530,7 @@ namespace MgView
                                 // TableImageChar on both sides.
                                 if (bTableImage)
                                     strText = TableText.TableImageChar.ToString() + strText + TableText.TableImageChar.ToString();
-                                bReuslt = true;
+                                bResult = true;
                                 CurrentTable.AddText(CurrentFont, CurrentBorder, CurrentMargin, nColumn, nRow, nWidth, nHeight, CurrentAlign, strText);
                             }
                             else if (args.Count == 4 &&
@@ -541,7 +541,7 @@ namespace MgView
                                 int nRow = (int)CMisc.NumValue(args[2]);
                                 int nWidth = 1;
                                 int nHeight = 1;
-                                bReuslt = true;
+                                bResult = true;
                                 CurrentTable.AddText(CurrentFont, CurrentBorder, CurrentMargin, nColumn, nRow, nWidth, nHeight, CurrentAlign, args[3] as TableCharArray);
                             }
                             else if (args.Count == 6 &&
@@ -553,7 +553,7 @@ namespace MgView
                                 int nRow = (int)CMisc.NumValue(args[2]);
                                 int nWidth = (int)CMisc.NumValue(args[3]);
                                 int nHeight = (int)CMisc.NumValue(args[4]);
-                                bReuslt = true;
+                                bResult = true;
                                 CurrentTable.AddText(CurrentFont, CurrentBorder, CurrentMargin, nColumn, nRow, nWidth, nHeight, CurrentAlign, args[5] as TableCharArray);
                             }
                             else if (args.Count == 6 &&
@@ -568,7 +568,7 @@ namespace MgView
                                 string strText = CMisc.StrValue(args[5]);
                                 if (bTableImage)
                                     strText = TableText.TableImageChar.ToString() + strText + TableText.TableImageChar.ToString();
-                                bReuslt = true;
+                                bResult = true;
                                 CurrentTable.AddText(CurrentFont, CurrentBorder, CurrentMargin, nColumn, nRow, nWidth, nHeight, CurrentAlign, strText);
                             }
                             else if (4 <= args.Count &&
@@ -583,7 +583,7 @@ namespace MgView
                                     if (CMisc.IsString(args[i]))
                                     {
                                         string strText = CMisc.StrValue(args[i]);
-                                        bReuslt = true;
+                                        bResult = true;
                                         if (bTableImage)
                                             strText = TableText.TableImageChar.ToString() + strText + TableText.TableImageChar.ToString();
                                         CurrentTable.AddText(CurrentFont, CurrentBorder, CurrentMargin, nColumn++, nRow, 1, 1, CurrentAlign, strText);
@@ -628,14 +628,14 @@ namespace MgView
                             {
                                 CurrentTable.AddGeometry(CurrentBorder, nColumn, nRow, nWidth, nHeight, args[nArg].ToString());
                             }
-                            bReuslt = true;
+                            bResult = true;
                         }
                         break;
                     default:
                         throw new ApplicationException("Undefined Table function: " + cmd);
                 }
             }
-            return bReuslt;
+            return bResult;
         }
     }
 }

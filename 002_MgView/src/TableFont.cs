@@ -38,15 +38,15 @@ namespace MgView
         /// <summary>
         /// Static cache, keyed by font description and then by character, shared by all instances.
         /// </summary>
-        private static SortedDictionary<string, SortedDictionary<char, FormattedText>> m_sxx;
-        private SortedDictionary<char, FormattedText> m_sx;
+        private static SortedDictionary<string, SortedDictionary<char, FormattedText>> m_textCaches;
+        private SortedDictionary<char, FormattedText> m_textCache;
         private GlyphTypeface m_glyphTypeface;
 
         public TableFont()
         {
-            if (m_sxx == null)
+            if (m_textCaches == null)
             {
-                m_sxx = new SortedDictionary<string, SortedDictionary<char, FormattedText>>();
+                m_textCaches = new SortedDictionary<string, SortedDictionary<char, FormattedText>>();
             }
         }
 
@@ -99,15 +99,15 @@ namespace MgView
 
                         // A character that the typeface does not map gets glyph 0, its missing-glyph
                         // shape.
-                        ushort glypIndex;
-                        m_glyphTypeface.CharacterToGlyphMap.TryGetValue(tc.Char, out glypIndex);
+                        ushort glyphIndex;
+                        m_glyphTypeface.CharacterToGlyphMap.TryGetValue(tc.Char, out glyphIndex);
                         if(midheight==0)
                         {
                             // The advance height of the first glyph drawn, times Size, is used as
                             // the baseline offset for the whole run.
-                            midheight = m_glyphTypeface.AdvanceHeights[glypIndex]*Size;
+                            midheight = m_glyphTypeface.AdvanceHeights[glyphIndex]*Size;
                         }
-                        indexlist.Add(glypIndex);
+                        indexlist.Add(glyphIndex);
                         widthlist.Add(0);
                         offsetlist.Add(new Point(
                             (rect.Left+dw * tc.Column)/sx,
@@ -131,8 +131,8 @@ namespace MgView
         {
             if (m_glyphTypeface != null)
             {
-                ushort glypIndex = m_glyphTypeface.CharacterToGlyphMap[ch];
-                double advHeight = m_glyphTypeface.AdvanceHeights[glypIndex] * Size;
+                ushort glyphIndex = m_glyphTypeface.CharacterToGlyphMap[ch];
+                double advHeight = m_glyphTypeface.AdvanceHeights[glyphIndex] * Size;
                 return advHeight;
             }
             return 0;
@@ -148,18 +148,18 @@ namespace MgView
                 m_strKey = FamilyName + ":" + Ffamily + ":" + Index.ToString() + ":" + Size.ToString() + ":" + ForeBrush + ":" + Weight.ToString();
                 System.Console.WriteLine("AddItem Key[{0}]", m_strKey);
             }
-            if (m_sx == null)
+            if (m_textCache == null)
             {
-                if (!m_sxx.ContainsKey(m_strKey))
-                    m_sxx.Add(m_strKey, new SortedDictionary<char, FormattedText>());
-                m_sx = m_sxx[m_strKey];
+                if (!m_textCaches.ContainsKey(m_strKey))
+                    m_textCaches.Add(m_strKey, new SortedDictionary<char, FormattedText>());
+                m_textCache = m_textCaches[m_strKey];
             }
-            if (!m_sx.ContainsKey(ch))
+            if (!m_textCache.ContainsKey(ch))
             {
-                m_sx.Add(ch, GetFormattedText(ch.ToString()));
-                System.Console.WriteLine("AddItem[{0}][{1}]", m_sx.Count, ch);
+                m_textCache.Add(ch, GetFormattedText(ch.ToString()));
+                System.Console.WriteLine("AddItem[{0}][{1}]", m_textCache.Count, ch);
             }
-            return m_sx[ch];
+            return m_textCache[ch];
         }
 
         public void SetFont(string strName, string strFamilyName, double nSize, string strBrush)
@@ -211,14 +211,14 @@ namespace MgView
             else
             {
                 int n = 0;
-                foreach (Typeface dam in Ffamily.GetTypefaces())
+                foreach (Typeface typeface in Ffamily.GetTypefaces())
                 {
                     if (n++ == Index)
                     {
                         ft = new FormattedText(strText,
                         System.Globalization.CultureInfo.CurrentUICulture,
                         System.Windows.FlowDirection.LeftToRight,
-                            dam,
+                            typeface,
                         Size,
                         tbr.GetBrush
                         );

@@ -135,17 +135,17 @@ namespace MgView
         {
             Typeface tf = new Typeface(strTypefaceName);
             GlyphTypeface gtf;
-            ushort post;
+            ushort glyphIndex;
             // Returns null when the font cannot be found or has no glyph for ch.
             if (tf.TryGetGlyphTypeface(out gtf) == false)
             {
                 return null;
             }
-            if (gtf.CharacterToGlyphMap.TryGetValue(ch, out post) == false)
+            if (gtf.CharacterToGlyphMap.TryGetValue(ch, out glyphIndex) == false)
             {
                 return null;
             }
-            PathGeometry pg0 = gtf.GetGlyphOutline(post, nSize, nSize).GetOutlinedPathGeometry();
+            PathGeometry pg0 = gtf.GetGlyphOutline(glyphIndex, nSize, nSize).GetOutlinedPathGeometry();
             Rect rect = pg0.Bounds;
             // Moves the glyph so the centre of its outline bounds sits on p, whatever the font's
             // baseline.
