@@ -97,76 +97,76 @@ namespace Garmerel.AvxPrint
         /// </summary>
         public void SetIndex(byte[] buf)
         {
-           bool flag = true;
-           int count1 = 0;
+           bool bMatch = true;
+           int nStart = 0;
            for (int index = 0; index < m_bt1st1.Length; ++index)
            {
-              if ((int) buf[index] != (int) m_bt1st1[index])
+              if (buf[index] != m_bt1st1[index])
               {
-                 flag = false;
+                 bMatch = false;
                  break;
               }
            }
-           if (flag)
+           if (bMatch)
            {
               // Scans for the first '"' after the fixed prefix and takes it as the end of the user
               // name. A '"' inside the name would end the match early.
               for (int index1 = m_bt1st1.Length; index1 < buf.Length; ++index1)
               {
-                 if ((int) buf[index1] == (int) m_bt1st2[0])
+                 if (buf[index1] == m_bt1st2[0])
                  {
                     for (int index2 = 0; index2 < m_bt1st2.Length; ++index2)
                     {
                        // Compares while advancing index1, so on success index1 ends just past
                        // m_bt1st2, and that becomes the parse start.
-                       if ((int) buf[index1] != (int) m_bt1st2[index2])
+                       if (buf[index1] != m_bt1st2[index2])
                        {
-                          flag = false;
+                          bMatch = false;
                           break;
                        }
                        ++index1;
                     }
-                    // On a mismatch, flag becomes false and count1 is left unused. If no quote is
-                    // found, count1 stays 0 and flag stays true, so parsing starts at 0 while the
+                    // On a mismatch, bMatch becomes false and nStart is left unused. If no quote is
+                    // found, nStart stays 0 and bMatch stays true, so parsing starts at 0 while the
                     // trailer is still checked.
-                    count1 = index1;
+                    nStart = index1;
                     break;
                  }
               }
            }
            else
            {
-              flag = true;
+              bMatch = true;
               for (int index = 0; index < m_bt1st12.Length; ++index)
               {
-                 if ((int) buf[index] != (int) m_bt1st12[index])
+                 if (buf[index] != m_bt1st12[index])
                  {
-                    flag = false;
+                    bMatch = false;
                     break;
                  }
-                 // count1 ends one past the last header byte, so parsing starts after the
+                 // nStart ends one past the last header byte, so parsing starts after the
                  // header's final LF.
-                 count1 = index + 1;
+                 nStart = index + 1;
               }
            }
-           if (flag)
+           if (bMatch)
            {
               // Assumes the trailer sits exactly at the end of the buffer. Trailing padding
               // defeats the match and leaves m_lastCut at 0.
               int index1 = buf.Length - m_btlast.Length;
               for (int index2 = 0; index2 < m_btlast.Length; ++index2)
               {
-                 if ((int) buf[index1] != (int) m_btlast[index2])
+                 if (buf[index1] != m_btlast[index2])
                  {
-                    flag = false;
+                    bMatch = false;
                     break;
                  }
                  ++index1;
               }
               // The start cursor is applied whenever a header matched, even if the trailer does
               // not match.
-              this.m_index = count1;
-              if (flag)
+              this.m_index = nStart;
+              if (bMatch)
               {
                  this.m_lastCut = m_btlast.Length;
               }
@@ -646,7 +646,7 @@ namespace Garmerel.AvxPrint
                                 MoveNext();
                                 // Kanji mode always consumes two bytes, first byte high. Example:
                                 // 0x24 0x22 gives 0x2422.
-                                int intKanji = (((int)s) << 8) + GetByte();
+                                int intKanji = (s << 8) + GetByte();
                                 MoveNext();
                                 // Row 0x29 is mapped directly to full-width ASCII. Example: 0x2921
                                 // gives strK[0], '！'.
@@ -700,7 +700,7 @@ namespace Garmerel.AvxPrint
                             //コントロールコード
                             pl.Code = EPL201.Ctrl;
                             MoveNext();
-                            pl.h = (int)s;
+                            pl.h = s;
                             break;
                         }
                     }
