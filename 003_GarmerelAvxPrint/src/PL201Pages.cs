@@ -244,7 +244,7 @@ namespace Garmerel.AvxPrint
               // d for the row of 0x01 and 0x03 and as the dot value of 0x04.
               PL201N pn2 = new PL201N();
               pn2.Code = EPL201.PrintA;
-              pn2.c = (char)0x01;
+              pn2.c = TableChar.HorizLineOn;
               pn2.d = m_nOu;
               SetChar(pn2);
             }
@@ -253,7 +253,7 @@ namespace Garmerel.AvxPrint
             {
               PL201N pn2 = new PL201N();
               pn2.Code = EPL201.PrintA;
-              pn2.c = (char)0x02;
+              pn2.c = TableChar.VerticalLine;
               SetChar(pn2);
             }
             break;
@@ -261,7 +261,7 @@ namespace Garmerel.AvxPrint
             {
               PL201N pn2 = new PL201N();
               pn2.Code = EPL201.PrintA;
-              pn2.c = (char)0x03;
+              pn2.c = TableChar.HorizLineOff;
               pn2.d = m_nOu;
               SetChar(pn2);
             }
@@ -344,7 +344,7 @@ namespace Garmerel.AvxPrint
             {
               PL201N pn2 = new PL201N();
               pn2.Code = EPL201.PrintA;
-              pn2.c = (char)0x04;
+              pn2.c = TableChar.DotRepeate16;
               // The shift binds before the OR, so d goes into the high 16 bits and h into the low
               // 16. SetChar stores the result in Dot.
               pn2.d = pn.d << 16 | pn.h;
@@ -373,14 +373,14 @@ namespace Garmerel.AvxPrint
               {
                 break;
               }
-              int ss1_3_2;
+              int ss5_3;
               if (
-                int.TryParse(ss5[2], out ss1_3_2)
+                int.TryParse(ss5[2], out ss5_3)
               )
               {
                 // Sets the column absolutely, rescaled from 240 to 160 units, e.g. 360 becomes
                 // 240.
-                m_nColumn = ss1_3_2 * 160 / 240;
+                m_nColumn = ss5_3 * 160 / 240;
               }
             }
             break;
@@ -427,10 +427,10 @@ namespace Garmerel.AvxPrint
         TableChar tc = new TableChar();
         tc.Char = pn.c.Value;
         tc.Column = m_nColumn;
-        if (tc.Char != (char)0x04)
+        if (tc.Char != TableChar.DotRepeate16)
         {
           int nKaigyoHeight = 0;
-          if (tc.Char == (char)0x01 || tc.Char == (char)0x03)
+          if (tc.Char == TableChar.HorizLineOn || tc.Char == TableChar.HorizLineOff)
           {
             // d == 1 places the marker one scaled line lower. Any other d adds nothing.
             if (pn.d == 1)
@@ -477,7 +477,7 @@ namespace Garmerel.AvxPrint
           {
             c = tc.Column;
           }
-          if (tc.Char == (char)0x04)
+          if (tc.Char == TableChar.DotRepeate16)
           {
             var w = tc.DotCount;
             if (c < tc.Column + w)
