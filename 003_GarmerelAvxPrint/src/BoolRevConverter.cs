@@ -23,7 +23,7 @@ namespace Garmerel.AvxPrint
     /// </summary>
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
     {
-      throw new NotSupportedException("VisibilityRevConverter.ConvertBack is not supported.");
+      throw new NotSupportedException("BoolRevConverter.ConvertBack is not supported.");
     }
 
     #endregion

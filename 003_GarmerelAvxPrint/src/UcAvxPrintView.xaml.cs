@@ -152,7 +152,7 @@ namespace Garmerel.AvxPrint
         // Any layout change goes back to the first page and draws it directly through the
         // selection handler.
         ucMgViewer1.CurrentPage = 0;
-        ((Func<object, int, bool>)ucMgViewer1.OnSelectedPageChangedEvent)(null, 0);
+        ucMgViewer1.OnSelectedPageChangedEvent(null, 0);
       }
     }
 
