@@ -80,7 +80,7 @@ namespace Garmerel.AvxPrintLooker
 								// the watcher.
 								switch (pm.Command)
 								{
-									case Parameters.ECommand.DownLoad:
+									case Parameters.ECommand.INIT:
 										txtFilePathName.Text = pm.FilePathName;
 										txtDataPathName.Text = pm.DataPathName;
                                         // Empty values from the client fall back to fixed defaults
@@ -110,7 +110,7 @@ namespace Garmerel.AvxPrintLooker
 										// 監視開始
 										LookStart();
 										break;
-									case Parameters.ECommand.UpLoad:
+									case Parameters.ECommand.WINDOWPOSITION:
 										string strMsg = "";
 										// Compares the client values with the screen; strMsg lists
 										// only the fields that differ, joined with a separator
@@ -139,7 +139,7 @@ namespace Garmerel.AvxPrintLooker
 											{
 												// 画面データを送信する
 												Parameters pmTmp = new Parameters();
-												pmTmp.Command = Parameters.ECommand.Update;
+												pmTmp.Command = Parameters.ECommand.FILEPARAM;
 												pmTmp.FilePathName = txtFilePathName.Text;
 												pmTmp.DataPathName = txtDataPathName.Text;
 												// Yes sends the screen values back; No overwrites
@@ -155,7 +155,7 @@ namespace Garmerel.AvxPrintLooker
 											}
 										}
 										break;
-									case Parameters.ECommand.Info:
+									case Parameters.ECommand.ACTIVATE:
 										// 表示情報を更新する
 										this.Opacity = 1.0;
 
@@ -182,7 +182,7 @@ namespace Garmerel.AvxPrintLooker
 
 										this.Focus();
 										break;
-									case Parameters.ECommand.Close:
+									case Parameters.ECommand.QUIT:
                                         
                                         // Close処理
                                         try
@@ -285,7 +285,7 @@ namespace Garmerel.AvxPrintLooker
 					{
 						// アップロードを要求する
 						// Sent directly: SendCommand only logs a failure, which would skip the catch.
-						m_pipeProxy.SendData(new Parameters { Command = Parameters.ECommand.DownLoad });
+						m_pipeProxy.SendData(new Parameters { Command = Parameters.ECommand.INIT });
 					}
 					catch (Exception ex)
 					{
@@ -446,7 +446,7 @@ namespace Garmerel.AvxPrintLooker
 
                     // 表示変更指示を行う
                     Parameters pm = new Parameters();
-                    pm.Command = Parameters.ECommand.Change;
+                    pm.Command = Parameters.ECommand.ADDNEW;
                     pm.DataPathName = strToPath;
                     // Throws if the pipe was cleared; the move has already happened, so a retry
                     // then finds no file and stops.
@@ -550,7 +550,7 @@ namespace Garmerel.AvxPrintLooker
         private void btnStart_Click(object sender, RoutedEventArgs e)
 		{
 			// 送信者クライアントへメッセージを送る
-			SendCommand(Parameters.ECommand.UpLoad);
+			SendCommand(Parameters.ECommand.WINDOWPOSITION);
               
 			// ファイルの監視スレッドを開始する
 			LookStart();

@@ -8,9 +8,6 @@ namespace Garmerel.AvxPrintService
     [DataContract]
     public class Parameters
     {
-        /// <summary>
-        /// The two programs name the same commands differently; each pair is one value.
-        /// </summary>
         [DataContract]
         public enum ECommand
         {
@@ -20,12 +17,6 @@ namespace Garmerel.AvxPrintService
             [EnumMember] ADDNEW,            // Looker → AvxPrint: a new job in the spool folder
             [EnumMember] ACTIVATE,          // AvxPrint → Looker: show the window at Left, Top
             [EnumMember] QUIT,              // AvxPrint → Looker: stop (echoed back)
-            DownLoad = INIT,
-            UpLoad = WINDOWPOSITION,
-            Update = FILEPARAM,
-            Change = ADDNEW,
-            Info = ACTIVATE,
-            Close = QUIT,
         }
 
         [DataMember]
