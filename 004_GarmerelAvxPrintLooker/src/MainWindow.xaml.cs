@@ -232,7 +232,7 @@ namespace Garmerel.AvxPrintLooker
                             {
                                 // Invoke marshals the pipe thread event onto the UI thread before
                                 // touching fields or the Dispatcher.
-                                this.Dispatcher.Invoke((Action)delegate()
+                                this.Dispatcher.Invoke(delegate()
                                 {
 									Log.LogWrite("Closed。終了します。");
 									try
@@ -258,7 +258,7 @@ namespace Garmerel.AvxPrintLooker
                             });
                     ((ICommunicationObject)m_pipeProxy).Faulted += new EventHandler(delegate(Object obj, System.EventArgs args)
                             {
-                                this.Dispatcher.Invoke((Action)delegate()
+                                this.Dispatcher.Invoke(delegate()
                                     {
 										// Faultedのときは、Closeする(入ると、Closed判定が出る)
 										Log.LogWrite("Faulted。終了します。");
