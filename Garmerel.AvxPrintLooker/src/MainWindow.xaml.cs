@@ -279,7 +279,7 @@ namespace Garmerel.AvxPrintLooker
                                     });
                             });
 					
-					// The first DownLoad request confirms the pipe works; failure here shuts the
+					// The first INIT request confirms the pipe works; failure here shuts the
 					// process down.
 					try
 					{
@@ -544,8 +544,8 @@ namespace Garmerel.AvxPrintLooker
         }
         
         /// <summary>
-        /// UpLoad is sent first so the client compares its values with the screen before watching
-        /// restarts.
+        /// WINDOWPOSITION is sent first so the client compares its values with the screen before
+        /// watching restarts.
         /// </summary>
         private void btnStart_Click(object sender, RoutedEventArgs e)
 		{
